@@ -1,0 +1,9 @@
+namespace ZalroZa.Models;
+
+/// <summary>
+/// Result of applying a validated kiosk shell change.
+/// </summary>
+public sealed record KioskShellOperationResult(
+    string? PreviousValue,
+    string NewValue,
+    string? Message);
