@@ -539,18 +539,6 @@ public partial class MainWindow : Window
             MessageBoxButton.OK,
             MessageBoxImage.Error);
     }
-    /// <summary>
-    /// Copies of the cached statuses and the session flag, taken together, so one refresh works
-    /// from consistent values.
-    /// </summary>
-    private sealed record WorkflowRefreshRequest(
-        bool RefreshExpensiveChecks,
-        bool ForceApply,
-        UsbHeadsetStatus CachedHeadsetStatus,
-        LinkAutoDetectionResult CachedLinkDetection,
-        PcBatteryStatus CachedPcBatteryStatus,
-        bool MetaLaunchedThisSession);
-
     private static readonly SolidColorBrush SuccessBadgeBackground = CreateBrush("#E8F5EC");
     private static readonly SolidColorBrush SuccessBadgeForeground = CreateBrush("#1F5D38");
     private static readonly SolidColorBrush WarningBadgeBackground = CreateBrush("#FFF1DE");

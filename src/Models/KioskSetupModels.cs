@@ -43,3 +43,16 @@ public enum KioskShellMode
     Launcher,
     Custom
 }
+
+/// <summary>
+/// One row of the setup wizard; Actions is never null, and is empty when nothing can be fixed
+/// from the row.
+/// </summary>
+public sealed record KioskSetupCheckResult(
+    KioskSetupCheckKind Kind,
+    KioskSetupCheckSeverity Severity,
+    string Title,
+    string Detail,
+    IReadOnlyList<KioskSetupCheckAction> Actions);
+
+public sealed record KioskSetupCheckAction(KioskSetupActionKind Kind, string Label);

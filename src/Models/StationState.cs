@@ -13,3 +13,40 @@ public sealed record ReadinessStepViewModel(
     string InstructionText,
     string RecoveryText,
     IReadOnlyList<TroubleshootingTip> Tips);
+
+/// <summary>
+/// Every screen the station can show, named after what the student has to do or wait for.
+/// </summary>
+public enum StationState
+{
+    MetaLinkMissing,
+    SimulatorMissing,
+    SessionLinkLost,
+    RestartRequired,
+    SessionLiveHealthy,
+    Launching,
+    MetaLinkNotRunning,
+    HeadsetNotConnected,
+    WaitingForLink,
+    CordPowerRequired,
+    ReadyToStart
+}
+
+/// <summary>
+/// One value per badge brush pair, so a state's colour follows from its severity alone.
+/// </summary>
+public enum StationSeverity
+{
+    Success,
+    Info,
+    Warning,
+    Error
+}
+
+public enum ReadinessStepState
+{
+    Complete,
+    InProgress,
+    Pending,
+    Attention
+}

@@ -3,6 +3,19 @@ using ZalroZa.Models;
 namespace ZalroZa.Services;
 
 /// <summary>
+/// The launcher's published release. A forced update offers no reminder; a blank Sha256 means the
+/// download is not verified.
+/// </summary>
+public sealed record LauncherUpdateManifest
+{
+    public string Version { get; init; } = string.Empty;
+    public string? Notes { get; init; }
+    public bool Force { get; init; }
+    public string InstallerUrl { get; init; } = string.Empty;
+    public string Sha256 { get; init; } = string.Empty;
+}
+
+/// <summary>
 /// Versions appear both as raw text and as parsed Version values.
 /// </summary>
 public sealed record LauncherUpdateCheckResult(

@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
+using ZalroZa.Models;
 
 namespace ZalroZa.Views;
 
@@ -20,12 +21,12 @@ public partial class LinkConfirmationDialog : Window
 
     private async void LinkActiveButton_OnClick(object sender, RoutedEventArgs e)
     {
-        await CompleteChoiceAsync(isLinkActive: true, clickedButtonLabel: "Confirming...");
+        await CompleteChoiceAsync(isLinkActive: true, clickedButtonLabel: DialogButtonFeedback.LinkActiveConfirmingLabel);
     }
 
     private async void NotYetButton_OnClick(object sender, RoutedEventArgs e)
     {
-        await CompleteChoiceAsync(isLinkActive: false, clickedButtonLabel: "Closing simulator...");
+        await CompleteChoiceAsync(isLinkActive: false, clickedButtonLabel: DialogButtonFeedback.LinkNotActiveClosingLabel);
     }
 
     private async Task CompleteChoiceAsync(bool isLinkActive, string clickedButtonLabel)
