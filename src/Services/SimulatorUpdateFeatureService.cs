@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Security.Cryptography;
@@ -60,5 +61,146 @@ public sealed record InstalledSimulatorVersionInfo(
     public static InstalledSimulatorVersionInfo Missing(string source)
     {
         return new InstalledSimulatorVersionInfo(null, source, null);
+    }
+}
+
+/// <summary>
+/// Installs and updates the simulator from the configured manifest. The installed version comes
+/// from the version.json this service writes beside the simulator after an install, the same
+/// sidecar the support dialog reads.
+/// </summary>
+public sealed class SimulatorUpdateService
+{
+    private const string SidecarFileName = "version.json";
+
+    private static readonly JsonSerializerOptions SidecarJsonOptions = new()
+    {
+        PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
+        PropertyNameCaseInsensitive = true,
+        WriteIndented = true
+    };
+
+    private readonly LauncherConfig _config;
+    private readonly FileLogger _logger;
+
+    public SimulatorUpdateService(LauncherConfig config, FileLogger logger)
+    {
+        _config = config;
+        _logger = logger;
+    }
+
+    public bool IsEnabled => _config.EnableSimulatorAutoUpdate && !string.IsNullOrWhiteSpace(_config.SimulatorUpdateManifestUrl);
+
+    /// <summary>
+    /// A missing simulator counts as an available update, since installing it is what the
+    /// manifest offers. A manifest that cannot be loaded gives a configured result with a null
+    /// Manifest, which the caller reports.
+    /// </summary>
+    public async Task<SimulatorUpdateCheckResult> CheckForUpdateAsync()
+    {
+        if (!IsEnabled)
+        {
+            return SimulatorUpdateCheckResult.Disabled;
+        }
+
+        var installed = GetInstalledVersion();
+        Version.TryParse(installed.Version, out var installedVersion);
+        SimulatorUpdateManifest manifest;
+        try
+        {
+            manifest = await UpdateDownloader.GetManifestAsync<SimulatorUpdateManifest>(_config.SimulatorUpdateManifestUrl);
+        }
+        catch (Exception ex)
+        {
+            _logger.Warning($"Simulator update manifest could not be loaded: {ex.Message}");
+            return new SimulatorUpdateCheckResult(true, installed.Version is not null, false, installed.Version!, null!, null!, installedVersion!);
+        }
+
+        Version.TryParse(manifest.Version, out var available);
+        var isInstalled = installed.Version is not null;
+        var updateAvailable = available is not null && (!isInstalled || installedVersion is null || available > installedVersion);
+        _logger.Info($"Simulator update check: installed '{installed.Version}' ({installed.Source}), available '{manifest.Version}'.");
+        return new SimulatorUpdateCheckResult(true, isInstalled, updateAvailable, installed.Version!, manifest, available!, installedVersion!);
+    }
+
+    /// <summary>
+    /// Waits for the installer to finish and reports its exit code: zero gives the success text,
+    /// anything else the warning text.
+    /// </summary>
+    public async Task<SimulatorInstallerLaunchResult> DownloadAndLaunchInstallerAsync(
+        SimulatorUpdateManifest manifest,
+        IProgress<SimulatorUpdateProgressInfo> progress)
+    {
+        var path = await UpdateDownloader.DownloadInstallerAsync(
+            manifest.InstallerUrl,
+            manifest.Sha256,
+            "VRXRaySimulator",
+            manifest.Version,
+            (status, detail, indeterminate, percent) => progress.Report(new SimulatorUpdateProgressInfo(status, detail, indeterminate, percent)));
+
+        progress.Report(new SimulatorUpdateProgressInfo("Installing...", "Follow the installer's steps.", true, 100));
+        _logger.Info($"Starting simulator installer '{path}' for version {manifest.Version}.");
+        using var process = Process.Start(new ProcessStartInfo(path) { UseShellExecute = true })
+            ?? throw new InvalidOperationException("The simulator installer did not start.");
+        await process.WaitForExitAsync();
+        _logger.Info($"Simulator installer exited with code {process.ExitCode}.");
+
+        return process.ExitCode == 0
+            ? new SimulatorInstallerLaunchResult(manifest.Version, path, process.Id, 0, $"VR X-Ray Simulator {manifest.Version} was installed.", string.Empty)
+            : new SimulatorInstallerLaunchResult(manifest.Version, path, process.Id, process.ExitCode, string.Empty, $"The simulator installer ended with code {process.ExitCode}. The simulator may not be updated.");
+    }
+
+    /// <summary>
+    /// Records the installed version in the sidecar. Nothing is written when the simulator is not
+    /// at the configured path, since the sidecar would then describe no install.
+    /// </summary>
+    public InstalledVersionTrackingResult TrackInstalledVersion(SimulatorUpdateManifest manifest)
+    {
+        if (string.IsNullOrWhiteSpace(_config.VrSimPath) || !File.Exists(_config.VrSimPath))
+        {
+            return new InstalledVersionTrackingResult(
+                string.Empty,
+                $"The simulator was not found at '{_config.VrSimPath}', so version {manifest.Version} was not recorded.");
+        }
+
+        var sidecarPath = Path.Combine(Path.GetDirectoryName(_config.VrSimPath)!, SidecarFileName);
+        File.WriteAllText(sidecarPath, JsonSerializer.Serialize(new InstalledVersionFile { Version = manifest.Version }, SidecarJsonOptions));
+        _logger.Info($"Recorded simulator version {manifest.Version} in '{sidecarPath}'.");
+        return new InstalledVersionTrackingResult($"Simulator version {manifest.Version} is recorded.", string.Empty);
+    }
+
+    /// <summary>
+    /// The sidecar wins over the executable's own file version; with neither file the simulator
+    /// is not installed.
+    /// </summary>
+    private InstalledSimulatorVersionInfo GetInstalledVersion()
+    {
+        var path = _config.VrSimPath;
+        if (string.IsNullOrWhiteSpace(path) || !File.Exists(path))
+        {
+            return InstalledSimulatorVersionInfo.Missing("simulator executable not found");
+        }
+
+        var sidecarPath = Path.Combine(Path.GetDirectoryName(path)!, SidecarFileName);
+        try
+        {
+            if (File.Exists(sidecarPath))
+            {
+                var sidecar = JsonSerializer.Deserialize<InstalledVersionFile>(File.ReadAllText(sidecarPath), SidecarJsonOptions);
+                if (!string.IsNullOrWhiteSpace(sidecar?.Version))
+                {
+                    return new InstalledSimulatorVersionInfo(sidecar.Version, SidecarFileName, sidecarPath);
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            _logger.Warning($"Ignoring unreadable simulator version file '{sidecarPath}': {ex.Message}");
+        }
+
+        var fileVersion = FileVersionInfo.GetVersionInfo(path).FileVersion;
+        return string.IsNullOrWhiteSpace(fileVersion)
+            ? new InstalledSimulatorVersionInfo(null, "simulator executable has no version", path)
+            : new InstalledSimulatorVersionInfo(fileVersion, "executable file version", path);
     }
 }

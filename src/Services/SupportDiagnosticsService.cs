@@ -108,7 +108,7 @@ public sealed class SupportDiagnosticsService
         }
     }
 
-    private static string GetLauncherVersion()
+    internal static string GetLauncherVersion()
     {
         var path = Environment.ProcessPath;
         if (!string.IsNullOrWhiteSpace(path) && File.Exists(path))
