@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using ZalroZa.Models;
 
 namespace ZalroZa.Services;
@@ -50,8 +49,7 @@ public sealed class LauncherUpdateService
 
         progress.Report(new LauncherUpdateProgressInfo("Starting installer...", path, true, 100));
         _logger.Info($"Starting launcher installer '{path}' for version {manifest.Version}.");
-        using var process = Process.Start(new ProcessStartInfo(path) { UseShellExecute = true })
-            ?? throw new InvalidOperationException("The launcher installer did not start.");
+        using var process = UpdateDownloader.StartInstaller(path);
         return new LauncherInstallerLaunchResult(
             manifest.Version,
             path,

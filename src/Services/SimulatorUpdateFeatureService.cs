@@ -140,8 +140,7 @@ public sealed class SimulatorUpdateService
 
         progress.Report(new SimulatorUpdateProgressInfo("Installing...", "Follow the installer's steps.", true, 100));
         _logger.Info($"Starting simulator installer '{path}' for version {manifest.Version}.");
-        using var process = Process.Start(new ProcessStartInfo(path) { UseShellExecute = true })
-            ?? throw new InvalidOperationException("The simulator installer did not start.");
+        using var process = UpdateDownloader.StartInstaller(path);
         await process.WaitForExitAsync();
         _logger.Info($"Simulator installer exited with code {process.ExitCode}.");
 

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -78,4 +79,11 @@ internal static class UpdateDownloader
         report("Download complete.", path, false, 100);
         return path;
     }
+
+    /// <summary>
+    /// Installers are started through the shell, so Windows can ask for elevation.
+    /// </summary>
+    public static Process StartInstaller(string path)
+        => Process.Start(new ProcessStartInfo(path) { UseShellExecute = true })
+            ?? throw new InvalidOperationException($"The installer '{path}' did not start.");
 }
