@@ -72,7 +72,7 @@ public sealed class PowerService
     private void RunShutdown(string arguments)
     {
         _logger.Info($"Running shutdown {arguments}.");
-        Process.Start(new ProcessStartInfo("shutdown", arguments) { CreateNoWindow = true, UseShellExecute = false });
+        Process.Start(new ProcessStartInfo("shutdown", arguments) { CreateNoWindow = true, UseShellExecute = false })?.Dispose();
     }
 
     [StructLayout(LayoutKind.Sequential)]
