@@ -76,7 +76,6 @@ public sealed class SimulatorUpdateService
     private static readonly JsonSerializerOptions SidecarJsonOptions = new()
     {
         PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
-        PropertyNameCaseInsensitive = true,
         WriteIndented = true
     };
 
@@ -169,8 +168,8 @@ public sealed class SimulatorUpdateService
     }
 
     /// <summary>
-    /// The sidecar wins over the executable's own file version; with neither file the simulator
-    /// is not installed.
+    /// The sidecar wins over the executable's own file version, read the way the support dialog
+    /// reads it; with neither the simulator is not installed.
     /// </summary>
     private InstalledSimulatorVersionInfo GetInstalledVersion()
     {
@@ -180,26 +179,15 @@ public sealed class SimulatorUpdateService
             return InstalledSimulatorVersionInfo.Missing("simulator executable not found");
         }
 
-        var sidecarPath = Path.Combine(Path.GetDirectoryName(path)!, SidecarFileName);
-        try
+        var sidecarVersion = SupportDiagnosticsService.TryReadVersionFile(path);
+        if (sidecarVersion is not null)
         {
-            if (File.Exists(sidecarPath))
-            {
-                var sidecar = JsonSerializer.Deserialize<InstalledVersionFile>(File.ReadAllText(sidecarPath), SidecarJsonOptions);
-                if (!string.IsNullOrWhiteSpace(sidecar?.Version))
-                {
-                    return new InstalledSimulatorVersionInfo(sidecar.Version, SidecarFileName, sidecarPath);
-                }
-            }
-        }
-        catch (Exception ex)
-        {
-            _logger.Warning($"Ignoring unreadable simulator version file '{sidecarPath}': {ex.Message}");
+            return new InstalledSimulatorVersionInfo(sidecarVersion, SidecarFileName, path);
         }
 
-        var fileVersion = FileVersionInfo.GetVersionInfo(path).FileVersion;
-        return string.IsNullOrWhiteSpace(fileVersion)
-            ? new InstalledSimulatorVersionInfo(null, "simulator executable has no version", path)
+        var fileVersion = SupportDiagnosticsService.ReadExeFileVersion(path);
+        return fileVersion is null
+            ? InstalledSimulatorVersionInfo.Missing("simulator executable has no version")
             : new InstalledSimulatorVersionInfo(fileVersion, "executable file version", path);
     }
 }

@@ -45,7 +45,7 @@ public sealed class SupportDiagnosticsService
         return new ExecutableStatus(displayName, version, path, true);
     }
 
-    private static string? TryReadVersionFile(string executablePath)
+    internal static string? TryReadVersionFile(string executablePath)
     {
         var dir = Path.GetDirectoryName(executablePath);
         // The directory is null for a root path, so there is no sidecar folder to search.
@@ -95,7 +95,7 @@ public sealed class SupportDiagnosticsService
         return null;
     }
 
-    private static string? ReadExeFileVersion(string path)
+    internal static string? ReadExeFileVersion(string path)
     {
         try
         {
