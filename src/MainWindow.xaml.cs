@@ -377,7 +377,8 @@ public partial class MainWindow : Window
 
         try
         {
-            return new AppChipRefreshSnapshot(true, _appLauncher.HasMainWindow(path), _appLauncher.HasVisibleNonMinimizedWindow(path), false);
+            var (hasWindow, visible) = _appLauncher.InspectMainWindow(path);
+            return new AppChipRefreshSnapshot(true, hasWindow, visible, false);
         }
         catch (Exception)
         {

@@ -98,10 +98,14 @@ public sealed class AppLauncher
         }
     }
 
-    public bool HasMainWindow(string path) => FindMainWindows(path).Count > 0;
-
-    public bool HasVisibleNonMinimizedWindow(string path)
-        => FindMainWindows(path).Any(handle => IsWindowVisible(handle) && !IsIconic(handle));
+    /// <summary>
+    /// Both answers come from one look at the processes, since the app chips ask twice a second.
+    /// </summary>
+    public (bool HasMainWindow, bool HasVisibleNonMinimizedWindow) InspectMainWindow(string path)
+    {
+        var handles = FindMainWindows(path);
+        return (handles.Count > 0, handles.Any(handle => IsWindowVisible(handle) && !IsIconic(handle)));
+    }
 
     public void ShowMainWindow(string path)
     {
