@@ -47,11 +47,22 @@ internal static class UpdateDownloader
             await using var target = File.Create(path);
             var buffer = new byte[81920];
             long received = 0;
+            long lastStep = -1;
             int read;
             while ((read = await source.ReadAsync(buffer)) > 0)
             {
                 await target.WriteAsync(buffer.AsMemory(0, read));
                 received += read;
+
+                // One report per whole percent, or per megabyte without a length, so a large
+                // installer does not flood the UI thread with a report for every buffer.
+                var step = length is > 0 ? 100 * received / length.Value : received >> 20;
+                if (step == lastStep)
+                {
+                    continue;
+                }
+
+                lastStep = step;
                 report(
                     "Downloading installer...",
                     length is > 0 ? $"{received / 1024:N0} of {length.Value / 1024:N0} KB" : $"{received / 1024:N0} KB",
