@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Security.Cryptography;
@@ -150,7 +149,9 @@ public sealed class SimulatorUpdateService
 
     /// <summary>
     /// Records the installed version in the sidecar. Nothing is written when the simulator is not
-    /// at the configured path, since the sidecar would then describe no install.
+    /// at the configured path, since the sidecar would then describe no install. A write that the
+    /// folder refuses (a kiosk account under Program Files) comes back as the warning, so a
+    /// finished install is not reported as failed.
     /// </summary>
     public InstalledVersionTrackingResult TrackInstalledVersion(SimulatorUpdateManifest manifest)
     {
@@ -162,7 +163,17 @@ public sealed class SimulatorUpdateService
         }
 
         var sidecarPath = Path.Combine(Path.GetDirectoryName(_config.VrSimPath)!, SidecarFileName);
-        File.WriteAllText(sidecarPath, JsonSerializer.Serialize(new InstalledVersionFile { Version = manifest.Version }, SidecarJsonOptions));
+        try
+        {
+            File.WriteAllText(sidecarPath, JsonSerializer.Serialize(new InstalledVersionFile { Version = manifest.Version }, SidecarJsonOptions));
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            return new InstalledVersionTrackingResult(
+                string.Empty,
+                $"Simulator version {manifest.Version} could not be recorded in '{sidecarPath}': {ex.Message}");
+        }
+
         _logger.Info($"Recorded simulator version {manifest.Version} in '{sidecarPath}'.");
         return new InstalledVersionTrackingResult($"Simulator version {manifest.Version} is recorded.", string.Empty);
     }
