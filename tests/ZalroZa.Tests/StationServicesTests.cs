@@ -21,18 +21,20 @@ public sealed class StationServicesTests
         var service = new ConfigService(temp.Path, new FileLogger(temp.Path));
 
         service.UpdateRuntimeOverrides(runtime => runtime.VrSimPath = @"D:\Sim\VR X-Ray Simulator.exe");
+        service.UpdateRuntimeOverrides(runtime => runtime.MetaLinkPath = @"D:\Meta\OculusClient.exe");
         var config = new ConfigService(temp.Path, new FileLogger(temp.Path)).Load();
 
         Assert.Equal("https://help.test", config.SupportUrl);
         Assert.False(config.EnablePowerButtons);
         Assert.Empty(config.HeadsetUsbHints);
         Assert.Equal(@"D:\Sim\VR X-Ray Simulator.exe", config.VrSimPath);
+        Assert.Equal(@"D:\Meta\OculusClient.exe", config.MetaLinkPath);
         Assert.Equal("main", config.StationId);
         Assert.Equal(new LauncherConfig().MetaLinkSetupUrl, config.MetaLinkSetupUrl);
     }
 
     [Fact]
-    public void AMalformedMainConfigNamesTheFileButAMalformedRuntimeFileIsIgnored()
+    public void AMalformedMainConfigNamesTheFileButAMalformedRuntimeFileIsIgnoredAndRewritten()
     {
         using var temp = new TempDirectory();
         var path = temp.File(ConfigService.ConfigFileName, "{ broken");
@@ -41,7 +43,11 @@ public sealed class StationServicesTests
 
         File.WriteAllText(path, """{ "stationId": "main" }""");
         temp.File(ConfigService.RuntimeConfigFileName, "{ broken");
-        Assert.Equal("main", new ConfigService(temp.Path, new FileLogger(temp.Path)).Load().StationId);
+        var service = new ConfigService(temp.Path, new FileLogger(temp.Path));
+        Assert.Equal("main", service.Load().StationId);
+
+        service.UpdateRuntimeOverrides(runtime => runtime.StationId = "runtime");
+        Assert.Equal("runtime", service.Load().StationId);
     }
 
     [Fact]
