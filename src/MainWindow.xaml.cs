@@ -704,7 +704,10 @@ public partial class MainWindow : Window
         }
 
         _launchRequestedAtUtc = DateTimeOffset.UtcNow;
-        await LaunchExecutableAsync(_config.VrSimPath, "VR X-Ray Simulator");
+        if (!await LaunchExecutableAsync(_config.VrSimPath, "VR X-Ray Simulator"))
+        {
+            _launchRequestedAtUtc = null;
+        }
     }
 
     private async Task RestartTrainingAsync()
@@ -1549,7 +1552,10 @@ public partial class MainWindow : Window
             ?? System.Diagnostics.Process.GetCurrentProcess().MainModule?.FileName
             ?? fallbackPath;
     }
-    private async Task LaunchExecutableAsync(string path, string displayName, ProcessWindowStyle windowStyle = ProcessWindowStyle.Normal, bool ensureMinimized = false)
+    /// <summary>
+    /// Reports the error itself and returns whether the process started.
+    /// </summary>
+    private async Task<bool> LaunchExecutableAsync(string path, string displayName, ProcessWindowStyle windowStyle = ProcessWindowStyle.Normal, bool ensureMinimized = false)
     {
         try
         {
@@ -1572,6 +1578,8 @@ public partial class MainWindow : Window
                 // Minimizing waits up to 4 seconds for the new process's window.
                 await _appLauncher.EnsureMinimizedAsync(process.Id, TimeSpan.FromSeconds(4));
             }
+
+            return true;
         }
         catch (FileNotFoundException ex)
         {
@@ -1583,6 +1591,8 @@ public partial class MainWindow : Window
             _logger.Error($"Failed to launch {displayName}.", ex);
             ShowError($"Could not launch {displayName}.\n\n{ex.Message}");
         }
+
+        return false;
     }
 
     /// <summary>
