@@ -29,10 +29,10 @@ public sealed class StationLogicTests
             (s => s with { VrPathExists = true }, true, StationState.SessionLinkLost),
             (s => s with { LinkConfirmed = true }, true, StationState.RestartRequired),
             (s => s, false, StationState.SessionLiveHealthy),
-            (s => s with { VrRunning = false }, true, StationState.Launching),
+            (s => s with { VrRunning = false, LinkConfirmed = false }, true, StationState.Launching),
             (s => s with { LaunchRequestedRecently = false }, true, StationState.MetaLinkNotRunning),
             (s => s with { MetaRunning = true }, true, StationState.HeadsetNotConnected),
-            (s => s with { HeadsetConnected = true, LinkConfirmed = false }, true, StationState.WaitingForLink),
+            (s => s with { HeadsetConnected = true }, true, StationState.WaitingForLink),
             (s => s with { LinkConfirmed = true }, true, StationState.CordPowerRequired),
             (s => s with { RequiresCordPower = false }, true, StationState.ReadyToStart)
         };

@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -72,7 +71,7 @@ public sealed class UpdateServicesTests : IDisposable
 
         var available = await new LauncherUpdateService(new LauncherConfig { LauncherUpdateManifestUrl = newer.BaseUrl + "version.json" }, Logger).CheckForUpdateAsync();
         var current = await new LauncherUpdateService(new LauncherConfig { LauncherUpdateManifestUrl = older.BaseUrl + "version.json" }, Logger).CheckForUpdateAsync();
-        var disabled = await new LauncherUpdateService(new LauncherConfig { EnableLauncherAutoUpdate = false }, Logger).CheckForUpdateAsync();
+        var disabled = await new LauncherUpdateService(new LauncherConfig { EnableLauncherAutoUpdate = false, LauncherUpdateManifestUrl = newer.BaseUrl + "version.json" }, Logger).CheckForUpdateAsync();
 
         Assert.True(available.IsUpdateAvailable);
         Assert.True(available.Manifest!.Force);
@@ -108,6 +107,11 @@ public sealed class UpdateServicesTests : IDisposable
 
         config.VrSimPath = Path.Combine(_temp.Path, "moved", "VR X-Ray Simulator.exe");
         Assert.NotEmpty(service.TrackInstalledVersion(beforeInstall.Manifest).WarningMessage);
+
+        // A sidecar that cannot be written is a warning, not a failed install.
+        Directory.CreateDirectory(Path.Combine(_temp.Path, "locked", "version.json"));
+        config.VrSimPath = _temp.File(Path.Combine("locked", "VR X-Ray Simulator.exe"));
+        Assert.Contains("could not be recorded", service.TrackInstalledVersion(beforeInstall.Manifest).WarningMessage);
     }
 
     [Fact]
@@ -139,24 +143,21 @@ public sealed class UpdateServicesTests : IDisposable
     }
 
     [Fact]
-    public async Task AVerifiedDownloadLandsWithItsBytesBeforeTheInstallerStarts()
+    public async Task AVerifiedDownloadLandsWithItsBytesAndReportsItsProgress()
     {
         using var server = Serve("{}");
-        var manifest = new LauncherUpdateManifest
-        {
-            Version = _version,
-            InstallerUrl = server.BaseUrl + "setup.exe",
-            Sha256 = Convert.ToHexString(SHA256.HashData(Installer)).ToLowerInvariant()
-        };
-        var progress = new Recorder<LauncherUpdateProgressInfo>();
+        var reports = new List<(string Status, bool IsIndeterminate, double ProgressPercent)>();
 
-        // Linux has no shell handler to open a downloaded installer with, so only the start fails.
-        await Assert.ThrowsAsync<Win32Exception>(() =>
-            new LauncherUpdateService(new LauncherConfig(), Logger).DownloadAndLaunchInstallerAsync(manifest, progress));
+        var path = await UpdateDownloader.DownloadInstallerAsync(
+            server.BaseUrl + "setup.exe",
+            Convert.ToHexString(SHA256.HashData(Installer)).ToLowerInvariant(),
+            "AlnoTroLauncher",
+            _version,
+            (status, _, indeterminate, percent) => reports.Add((status, indeterminate, percent)));
 
-        var path = Directory.GetFiles(Path.GetTempPath(), $"*{_version}*").Single();
         Assert.Equal(Installer, File.ReadAllBytes(path));
-        Assert.Contains(progress.Reports, report => !report.IsIndeterminate && report.ProgressPercent == 100);
+        Assert.Contains(reports, report => report.Status == "Verifying installer...");
+        Assert.Contains(reports, report => !report.IsIndeterminate && report.ProgressPercent == 100);
         File.Delete(path);
     }
 
