@@ -105,6 +105,14 @@ namespace ZalroZa
 
         private void ShowRecoveryAndShutdown(Exception exception)
         {
+            // Unobserved task and non-UI exceptions arrive on the finalizer or a worker thread, but
+            // the dialog and Shutdown need the UI thread, so those calls are run there.
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.Invoke(() => ShowRecoveryAndShutdown(exception));
+                return;
+            }
+
             try
             {
                 // A crash can arrive before startup created the recovery service, or even before
