@@ -7,7 +7,7 @@ namespace ZalroZa;
 
 public partial class MainWindow : Window
 {
-    private sealed partial record StateDefinition(
+    private sealed record StateDefinition(
         string SupportCode,
         string Headline,
         string Detail,

@@ -1,16 +1,5 @@
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Automation;
-using System.Net.NetworkInformation;
-using System.Net.Sockets;
-using System.Windows.Interop;
-using System.Windows.Threading;
-using Microsoft.Win32;
-using System.Security.Cryptography;
-using System.Text.Json;
-
+using ZalroZa.Models;
 using ZalroZa.Services;
-using ZalroZa.UI;
 
 namespace ZalroZa
 {
@@ -62,7 +51,7 @@ namespace ZalroZa
         /// nothing visible differs.
         /// </summary>
         private sealed record ReadinessStepFingerprint(
-            ZalroZa.Models.ReadinessStepState State,
+            ReadinessStepState State,
             string ChipText,
             string Detail,
             string Glyph,
