@@ -1,11 +1,3 @@
-using System.Net.NetworkInformation;
-using System.Runtime.CompilerServices;
-using System.Windows;
-using System.Windows.Controls;
-using Microsoft.Win32;
-using ZalroZa.Models;
-using ZalroZa.Services;
-
 namespace ZalroZa.Views;
 
 /// <summary>

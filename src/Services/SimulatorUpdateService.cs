@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Net.Http;
-using System.Security.Cryptography;
 using System.Text.Json;
 using ZalroZa.Models;
 
@@ -12,7 +10,7 @@ public sealed record SimulatorUpdateCheckResult(
     bool IsInstalled,
     bool IsUpdateAvailable,
     string InstalledVersionRaw,
-    ZalroZa.Models.SimulatorUpdateManifest Manifest,
+    SimulatorUpdateManifest Manifest,
     Version AvailableVersion,
     Version InstalledVersion)
 {
