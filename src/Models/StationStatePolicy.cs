@@ -1,5 +1,3 @@
-using ZalroZa.Services;
-
 namespace ZalroZa.Models;
 
 /// <summary>

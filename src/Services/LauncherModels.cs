@@ -1,5 +1,3 @@
-using ZalroZa.Models;
-
 namespace ZalroZa.Services;
 
 /// <summary>
