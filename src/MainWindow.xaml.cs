@@ -1541,13 +1541,13 @@ public partial class MainWindow : Window
         // launcher rather than a host process. If it is missing, ProcessPath, then MainModule,
         // then the nonexistent fallback are tried in turn.
         var fallbackPath = Path.Combine(AppContext.BaseDirectory, "ZalroZa.exe");
-        if (System.IO.File.Exists(fallbackPath))
+        if (File.Exists(fallbackPath))
         {
             return fallbackPath;
         }
 
         return Environment.ProcessPath
-            ?? System.Diagnostics.Process.GetCurrentProcess().MainModule?.FileName
+            ?? Process.GetCurrentProcess().MainModule?.FileName
             ?? fallbackPath;
     }
     /// <summary>
@@ -1671,8 +1671,7 @@ public partial class MainWindow : Window
     private void SetSystemState(string text, string dotHex)
     {
         SystemStatusText.Text = text;
-        var brush = CreateBrush(dotHex);
-        SystemStatusDot.Fill = brush;
+        SystemStatusDot.Fill = CreateBrush(dotHex);
     }
 
     private static SolidColorBrush CreateBrush(string hex)

@@ -124,10 +124,10 @@ public sealed class SupportDiagnosticsService
         return Assembly.GetExecutingAssembly().GetName().Version?.ToString(3) ?? "Unknown version";
     }
 
-    private static string FirstNonEmpty(params string?[] values)
+    private static string? FirstNonEmpty(params string?[] values)
     {
         // Returns null when every value is blank, so callers can fall through with ?? to the next
         // version source.
-        return values.FirstOrDefault(v => !string.IsNullOrWhiteSpace(v))!;
+        return values.FirstOrDefault(v => !string.IsNullOrWhiteSpace(v));
     }
 }

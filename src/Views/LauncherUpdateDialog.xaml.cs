@@ -123,10 +123,9 @@ public partial class LauncherUpdateDialog : Window
         }
 
         // "tomorrow" is more natural English than "1 day".
-        var label = choice.Label.Equals("Tomorrow", StringComparison.OrdinalIgnoreCase)
+        RemindLaterButton.Content = choice.Label.Equals("Tomorrow", StringComparison.OrdinalIgnoreCase)
             ? "Remind tomorrow"
             : $"Remind in {choice.Label}";
-        RemindLaterButton.Content = label;
     }
 
     private void OpenReleaseNotesButton_OnClick(object sender, RoutedEventArgs e)
