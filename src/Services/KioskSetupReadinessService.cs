@@ -86,7 +86,7 @@ public sealed class KioskSetupReadinessService
     private static KioskSetupCheckResult BuildShellStatusCheck(KioskSetupReadinessInput input)
     {
         // A null status is treated as unknown and blocks, rather than being read as the Missing
-        // mode, which only warns nothing.
+        // mode, which passes.
         if (input.ShellStatus == null)
         {
             return Blocked(

@@ -6,7 +6,7 @@ namespace ZalroZa.Services;
 /// Sanitized support snapshot shown by the support dialog.
 /// </summary>
 /// <param name="SupportCode">Coarse opaque support code. Shown verbatim by the dialog.</param>
-/// <param name="SupportUrl">Portal ticket URL built from the support code.</param>
+/// <param name="SupportUrl">The configured support page.</param>
 /// <param name="StationId">Stable station identity.</param>
 /// <param name="MachineName">PC name. Rendered only when it differs from <paramref name="StationId"/>.</param>
 /// <param name="LauncherVersion">Launcher version line ("2026.6.14.7" or similar).</param>

@@ -7,12 +7,12 @@ using ZalroZa.Models;
 
 namespace ZalroZa.Views;
 
+/// <summary>
+/// Runs every readiness check and offers a fix-up button for each action a check carries.
+/// ShouldEnableKiosk is true only after the admin confirms in the message box.
+/// </summary>
 public partial class KioskSetupDialog : Window
 {
-    /// <summary>
-    /// Runs every readiness check and offers a fix-up button for each action a check carries.
-    /// ShouldEnableKiosk is true only after the admin confirms in the message box.
-    /// </summary>
     private readonly Func<KioskSetupReadiness> _evaluateReadiness;
     private readonly Func<KioskSetupActionKind, Window, Task> _handleActionAsync;
     private KioskSetupReadiness _readiness;
